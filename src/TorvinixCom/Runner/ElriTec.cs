@@ -770,7 +770,7 @@ namespace ElriTec
                             {
                                 for (int i = 0; i < numUser; i++)
                                 {
-                                    uHdr[i] = (BSSDK.BEUserHdr)Marshal.PtrToStructure(new IntPtr(pUserHdr.ToInt32() + i * Marshal.SizeOf(typeof(BSSDK.BEUserHdr))), typeof(BSSDK.BEUserHdr));
+                                    uHdr[i] = (BSSDK.BEUserHdr)Marshal.PtrToStructure(new IntPtr(pUserHdr.ToInt64() + i * Marshal.SizeOf(typeof(BSSDK.BEUserHdr))), typeof(BSSDK.BEUserHdr));
                                     if (getFingerPrints)
                                     {
                                         dataTableFingerPrints = GetUserTemplates(handle, deviceType, uHdr[i].userID, uHdr[i].numOfFinger);
@@ -1039,7 +1039,7 @@ namespace ElriTec
                 if (values.deviceType == 0) maximumCount = 0x8000; else maximumCount = 0x2000;
                 do
                 {
-                    IntPtr logptr = new IntPtr(plogRecord.ToInt32() + logNumber * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
+                    IntPtr logptr = new IntPtr(plogRecord.ToInt64() + logNumber * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
 
                     if (logNumber == 0)//Read first from 0 LastID.
                     {
@@ -1073,7 +1073,7 @@ namespace ElriTec
 
                 for (int i = 0; i < logNumber; i++)
                 {
-                    BSSDK.BSLogRecord log = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(plogRecord.ToInt32() + i * Marshal.SizeOf(typeof(BSSDK.BSLogRecord))), typeof(BSSDK.BSLogRecord));
+                    BSSDK.BSLogRecord log = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(plogRecord.ToInt64() + i * Marshal.SizeOf(typeof(BSSDK.BSLogRecord))), typeof(BSSDK.BSLogRecord));
                     if (log.userID > 0 && log.userID < Int32.MaxValue)
                     {
                         DateTime origin = new DateTime(1970, 1, 1);
