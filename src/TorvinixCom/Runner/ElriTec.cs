@@ -985,13 +985,26 @@ namespace ElriTec
             try
             {
                 String sVersion = String.Empty;
-
+                DevicesValues values = getHandle(ip);
+                if (values.handle == -1)
+                {
+                    return sVersion;
+                }
+                Int32 configlength = 0;
 
                 IntPtr pSysInfoConfigPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSSDK.BSSysInfoConfig)));
+                int nResult = BSSDK.BS_ReadConfig(values.handle, CONFIG_SYSTEM_INFO_BST, ref configlength, pSysInfoConfigPtr);
+                if (nResult != BSSDK.BS_SUCCESS)
+                {
+                    LogMessage("Torvinix BS_ReadConfig result: " + nResult);
+                    Marshal.FreeHGlobal(pSysInfoConfigPtr);
+                    return sVersion;
+                }
 
                 BSSDK.BSSysInfoConfig sSysInfoConfig = new BSSDK.BSSysInfoConfig();
                 sSysInfoConfig = (BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(pSysInfoConfigPtr, typeof(BSSDK.BSSysInfoConfig));
                 Marshal.FreeHGlobal(pSysInfoConfigPtr);
+                sVersion = System.Text.Encoding.ASCII.GetString(sSysInfoConfig.firmwareVer);
                 return sVersion;
             }
             catch (Exception ex)
@@ -1693,10 +1706,10 @@ namespace ElriTec
                         returnValue += m_ConfigBST.useDHCP.ToString() + ";";
                         returnValue += m_ConfigBST.useServer.ToString() + ";";
                         returnValue += m_ConfigBST.syncTimeWithServer.ToString() + ";";
-                        returnValue += m_ConfigBST.ipAddr.ToString() + ";";
-                        returnValue += m_ConfigBST.gateway.ToString() + ";";
-                        returnValue += m_ConfigBST.subnetMask.ToString() + ";";
-                        returnValue += m_ConfigBST.serverIP.ToString() + ";";
+                        returnValue += System.Text.Encoding.ASCII.GetString(m_ConfigBST.ipAddr) + ";";
+                        returnValue += System.Text.Encoding.ASCII.GetString(m_ConfigBST.gateway) + ";";
+                        returnValue += System.Text.Encoding.ASCII.GetString(m_ConfigBST.subnetMask) + ";";
+                        returnValue += System.Text.Encoding.ASCII.GetString(m_ConfigBST.serverIP) + ";";
                         returnValue += m_ConfigBST.port.ToString() + ";";
                         returnValue += m_ConfigBST.serverPort.ToString();
 
@@ -1799,15 +1812,19 @@ namespace ElriTec
                             m_ConfigBST.syncTimeWithServer = syncTime;
 
                             byte[] tempData = Encoding.ASCII.GetBytes(ipAddress);
+                            Array.Clear(m_ConfigBST.ipAddr);
                             Buffer.BlockCopy(tempData, 0, m_ConfigBST.ipAddr, 0, tempData.Length);
 
                             tempData = Encoding.ASCII.GetBytes(gateway);
+                            Array.Clear(m_ConfigBST.gateway);
                             Buffer.BlockCopy(tempData, 0, m_ConfigBST.gateway, 0, tempData.Length);
 
                             tempData = Encoding.ASCII.GetBytes(subnetMask);
+                            Array.Clear(m_ConfigBST.subnetMask);
                             Buffer.BlockCopy(tempData, 0, m_ConfigBST.subnetMask, 0, tempData.Length);
 
                             tempData = Encoding.ASCII.GetBytes(serverIP);
+                            Array.Clear(m_ConfigBST.serverIP);
                             Buffer.BlockCopy(tempData, 0, m_ConfigBST.serverIP, 0, tempData.Length);
 
                             if (useServer)
