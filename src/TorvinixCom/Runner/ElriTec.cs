@@ -547,9 +547,9 @@ namespace ElriTec
                             for (int i = 0; i < numberOfFingers; i++)
                             {
                                 checksum = 0;
-                                for (int j = i * TEMPLATE_SIZE * 2; j < TEMPLATE_SIZE * NUMBER_OF_SCANS; j++)
+                                for (int j = i * TEMPLATE_SIZE * 2; j < (i + 1) * TEMPLATE_SIZE * NUMBER_OF_SCANS; j++)
                                 {
-                                    checksum += templates[i];
+                                    checksum += templates[j];
                                 }
                                 userHdr.fingerChecksum[i] = (ushort)checksum;
                             }
@@ -625,9 +625,9 @@ namespace ElriTec
                             for (int i = 0; i < numberOfFingers; i++)
                             {
                                 checksum = 0;
-                                for (int j = i * TEMPLATE_SIZE * 2; j < TEMPLATE_SIZE * NUMBER_OF_SCANS; j++)
+                                for (int j = i * TEMPLATE_SIZE * 2; j < (i + 1) * TEMPLATE_SIZE * NUMBER_OF_SCANS; j++)
                                 {
-                                    checksum += templates[i];
+                                    checksum += templates[j];
                                 }
                                 userHdrEx.checksum[i] = (ushort)checksum;
                             }
