@@ -162,9 +162,12 @@ namespace ElriTec.Tests
         public void AllUsersAreReadWithTheirFingerprints()
         {
             byte[] templates = Pattern(768);
-            Connect(BSSDK.BS_DEVICE_TYPE_BIOENTRY_PLUS);
+            BSSDK.Device device = Connect(BSSDK.BS_DEVICE_TYPE_BIOENTRY_PLUS);
             Enroll(5, 1, templates, 7);
             Enroll(6, 0, new byte[0], 7);
+            BSSDK.BEUserHdr admin = Header(device, 6);
+            admin.adminLevel = 240;
+            device.Users[6].Header = admin;
 
             DataTable users = driver.BuildAllUserInfoTable(IP, true);
 
@@ -174,6 +177,8 @@ namespace ElriTec.Tests
             Assert.Equal(true, row["Enabled"]);
             Assert.Equal("100005", row["CardNumber"]);
             Assert.Equal(7, row["CardCustomID"]);
+            Assert.Equal(0, row["Privilege"]);
+            Assert.Equal(1, users.Select("EnrollNumber = 6")[0]["Privilege"]);
             DataTable fingers = (DataTable)row["FingerTable"];
             Assert.Equal(templates, (byte[])((DataRow)Assert.Single(fingers.Rows))["TemplateData"]);
             Assert.Empty(((DataTable)users.Select("EnrollNumber = 6")[0]["FingerTable"]).Rows);
@@ -189,7 +194,7 @@ namespace ElriTec.Tests
             DataRow row = (DataRow)Assert.Single(driver.ReadUser(IP, 5).Rows);
 
             Assert.Equal(5u, row["EnrollNumber"]);
-            Assert.Equal(260, row["Privilege"]);
+            Assert.Equal(0, row["Privilege"]);
             Assert.Equal("100005", row["CardNumber"]);
             Assert.Equal(templates, (byte[])((DataRow)Assert.Single(((DataTable)row["FingerTable"]).Rows))["TemplateData"]);
             Assert.Empty(driver.ReadUser(IP, 6).Rows);
@@ -289,14 +294,17 @@ namespace ElriTec.Tests
             Assert.True(driver.UnlockDoor(IP, 0, 1));
             Assert.False(device.DoorRelay);
 
+            BSSDK.Device other = BSSDK.ConnectDevice("127.0.0.3", 1002, BSSDK.BS_DEVICE_TYPE_BIOENTRY_PLUS, "1.5");
             Assert.True(driver.UnlockDoor(IP, 1, 1));
+            Assert.True(driver.UnlockDoor("127.0.0.3", 1, 1));
             Assert.True(device.DoorRelay);
 
-            for (int i = 0; i < 50 && device.DoorRelay; i++)
+            for (int i = 0; i < 50 && (device.DoorRelay || other.DoorRelay); i++)
             {
                 Thread.Sleep(100);
             }
             Assert.False(device.DoorRelay);
+            Assert.False(other.DoorRelay);
         }
 
         private static Hashtable Week(int blocks)

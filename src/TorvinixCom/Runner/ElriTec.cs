@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -55,16 +56,16 @@ namespace ElriTec
 
         private int m_Port = 1471;
         private int m_Connections = 128;
+        private string m_SslPassword = Environment.GetEnvironmentVariable("ELRITEC_SSL_PASSWORD") ?? "12345678";
         private const string ACCESS_GROUP_NAME = "AccessGroup";
         private const string ACCESS_TZ_NAME = "AccessTZ";
-        private Dictionary<string, DevicesValues> devicesConnected = new Dictionary<string, DevicesValues>();
+        private ConcurrentDictionary<string, DevicesValues> devicesConnected = new ConcurrentDictionary<string, DevicesValues>();
         private BSSDK.BESysInfoData m_SysInfoBEPlus;
         private BSSDK.BEConfigData m_ConfigBEPlus;
         private BSSDK.BESysInfoDataBLN m_SysInfoBLN;
         private BSSDK.BEConfigDataBLN m_ConfigBLN;
         private BSSDK.BSSysInfoConfig m_SysInfoBST;
         private BSSDK.BSIPConfig m_ConfigBST;
-        private int _handleTimer = -1;
         public bool startServer = false;
 
         public ElriTec()
@@ -100,7 +101,7 @@ namespace ElriTec
 
             LogMessage("Start service in port: " + m_Port);
 
-            int startAppResult = BSSDK.BS_StartServerApp(m_Port, m_Connections, "C:\\OpenSSL\\bin\\openssl.exe", "12345678", 100);
+            int startAppResult = BSSDK.BS_StartServerApp(m_Port, m_Connections, "C:\\OpenSSL\\bin\\openssl.exe", m_SslPassword, 100);
             if (startAppResult == BSSDK.BS_SUCCESS)
             {
                 LogMessage("Start service success");
@@ -148,7 +149,7 @@ namespace ElriTec
             }
             else
             {
-                devicesConnected.Add(ipAddress, new DevicesValues(handle, deviceType, deviceID));
+                devicesConnected.TryAdd(ipAddress, new DevicesValues(handle, deviceType, deviceID));
             }
 
             BSSDK.BS_StartRequest(handle, deviceType, m_Port);
@@ -170,7 +171,7 @@ namespace ElriTec
             {
                 if (devicesConnected[ipAddress].handle == handle)
                 {
-                    devicesConnected.Remove(ipAddress);
+                    devicesConnected.TryRemove(ipAddress, out DevicesValues removed);
                 }
             }
             return BSSDK.BS_SUCCESS;
@@ -193,7 +194,7 @@ namespace ElriTec
             }
             else
             {
-                devicesConnected.Add(ipAddress, new DevicesValues(handle, deviceType, deviceID));
+                devicesConnected.TryAdd(ipAddress, new DevicesValues(handle, deviceType, deviceID));
             }
             SetDeviceTime(ipAddress, 99);
             return BSSDK.BS_SUCCESS;
@@ -777,11 +778,11 @@ namespace ElriTec
                                     }
 
                                     int privilege = 0;
-                                    if (uHdr[i].securityLevel == 241)
+                                    if (uHdr[i].adminLevel == 241)
                                     {
                                         privilege = 0;
                                     }
-                                    else if (uHdr[i].securityLevel == 240)
+                                    else if (uHdr[i].adminLevel == 240)
                                     {
                                         privilege = 1;
                                     }
@@ -958,7 +959,7 @@ namespace ElriTec
                             customCardID = 1;
                         }
 
-                        dataTableUserInformation.Rows.Add(new object[] { uHdr.userID, "", "", (int)uHdr.securityLevel, true, uHdr.cardID.ToString(), fingerTable.Copy(), true, customCardID, new DataTable(), new DataTable() });
+                        dataTableUserInformation.Rows.Add(new object[] { uHdr.userID, "", "", (int)uHdr.adminLevel, true, uHdr.cardID.ToString(), fingerTable.Copy(), true, customCardID, new DataTable(), new DataTable() });
 
                         break;
                     }
@@ -1129,8 +1130,7 @@ namespace ElriTec
             if (delay > 0)
             {
                 System.Timers.Timer delayTime = new System.Timers.Timer(delay * 1000);
-                delayTime.Elapsed += new ElapsedEventHandler(delayTime_Elapsed);
-                _handleTimer = handle;
+                delayTime.Elapsed += new ElapsedEventHandler(delegate (object sender, ElapsedEventArgs e) { delayTime_Elapsed(sender, e, handle); });
                 try
                 {
                     int nResult = BSSDK.BS_DoorControl(handle, 2, true);
@@ -1151,20 +1151,18 @@ namespace ElriTec
             return true;
         }
 
-        private void delayTime_Elapsed(object sender, ElapsedEventArgs e)
+        private void delayTime_Elapsed(object sender, ElapsedEventArgs e, int handleTimer)
         {
             System.Timers.Timer delayTime = (System.Timers.Timer)sender;
             delayTime.Stop();
-            if (this._handleTimer != -1)
+            if (handleTimer != -1)
             {
-                int nResult = BSSDK.BS_DoorControl(this._handleTimer, 2, false);
+                int nResult = BSSDK.BS_DoorControl(handleTimer, 2, false);
                 if (nResult != BSSDK.BS_SUCCESS)
                 {
                     LogMessage("Error BS_RelayControlEx or BS_ReadNextLog: " + nResult);
                 }
             }
-
-            this._handleTimer = -1;
         }
 
         public bool SetTZInfo(string ip, int timeZoneNumber, Hashtable weekTimeZone, uint serialNumber)
