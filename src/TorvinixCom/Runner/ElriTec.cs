@@ -281,9 +281,9 @@ namespace ElriTec
                             fileName += hdr.deviceID.ToString() + "_" + hdr.eventType.ToString() + "_" + hdr.eventTime.ToString() + ".jpg";
 
                             FileStream fileStream = new FileStream(fileName, FileMode.CreateNew, FileAccess.Write, FileShare.None);
-                            byte[] data1 = new byte[hdr.imageSize];
-                            Marshal.Copy(imagePtr, data1, 0, (int)hdr.imageSize);
-                            fileStream.Write(data1, 0, (int)hdr.imageSize);
+                            byte[] imageData = new byte[hdr.imageSize];
+                            Marshal.Copy(imagePtr, imageData, 0, (int)hdr.imageSize);
+                            fileStream.Write(imageData, 0, (int)hdr.imageSize);
                             fileStream.Close();
 
                             Marshal.FreeHGlobal(hdrPtr);
@@ -633,13 +633,11 @@ namespace ElriTec
                                 userHdrEx.checksum[i] = (ushort)checksum;
                             }
 
-                            string name2 = name;
-                            byte[] bytes = Encoding.ASCII.GetBytes(name2);
-                            Buffer.BlockCopy(bytes, 0, userHdrEx.name, 0, bytes.Length);
-                            string s2 = password.ToString();
+                            byte[] nameBytes = Encoding.ASCII.GetBytes(name);
+                            Buffer.BlockCopy(nameBytes, 0, userHdrEx.name, 0, nameBytes.Length);
                             userHdrEx.password = new byte[17];
-                            byte[] bytes2 = Encoding.ASCII.GetBytes(s2);
-                            Buffer.BlockCopy(bytes2, 0, userHdrEx.password, 0, bytes2.Length);
+                            byte[] passwordBytes = Encoding.ASCII.GetBytes(password.ToString());
+                            Buffer.BlockCopy(passwordBytes, 0, userHdrEx.password, 0, passwordBytes.Length);
                             userHdrEx.ID = (uint)enrollNumber;
                             if (privilege == 0)
                             {
@@ -1002,8 +1000,7 @@ namespace ElriTec
                     return sVersion;
                 }
 
-                BSSDK.BSSysInfoConfig sSysInfoConfig = new BSSDK.BSSysInfoConfig();
-                sSysInfoConfig = (BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(pSysInfoConfigPtr, typeof(BSSDK.BSSysInfoConfig));
+                BSSDK.BSSysInfoConfig sSysInfoConfig = (BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(pSysInfoConfigPtr, typeof(BSSDK.BSSysInfoConfig));
                 Marshal.FreeHGlobal(pSysInfoConfigPtr);
                 sVersion = System.Text.Encoding.ASCII.GetString(sSysInfoConfig.firmwareVer);
                 return sVersion;
@@ -1190,22 +1187,22 @@ namespace ElriTec
                     sTimeScheduleEx.timeCode[i].codeElement = new BSSDK.BSTimeCodeElemEx[5];
                 }
                 sTimeScheduleEx.scheduleID = timeZoneNumber;
-                byte[] nameO = Encoding.Default.GetBytes("AccessTZ_" + timeZoneNumber);
-                Buffer.BlockCopy(nameO, 0, sTimeScheduleEx.name, 0, nameO.Length);
+                byte[] nameBytes = Encoding.Default.GetBytes("AccessTZ_" + timeZoneNumber);
+                Buffer.BlockCopy(nameBytes, 0, sTimeScheduleEx.name, 0, nameBytes.Length);
                 AccessUtils.DayScheduleBlock item = new AccessUtils.DayScheduleBlock();
                 int key = -1;
                 foreach (DayOfWeek day in weekTimeZone.Keys)
                 {
                     key = (int)day;
-                    AccessUtils.DayScheduleBlockCollection item2 = (AccessUtils.DayScheduleBlockCollection)weekTimeZone[day];
+                    AccessUtils.DayScheduleBlockCollection dayBlocks = (AccessUtils.DayScheduleBlockCollection)weekTimeZone[day];
 
-                    if (item2.Count > 5)
+                    if (dayBlocks.Count > 5)
                     {
                         throw new Exception();
                     }
-                    for (int i = 0; i < item2.Count; i++)
+                    for (int i = 0; i < dayBlocks.Count; i++)
                     {
-                        item = item2[i];
+                        item = dayBlocks[i];
                         sTimeScheduleEx.timeCode[key].codeElement[i].startTime = (ushort)((item.StartHour.Hour * 60) + item.StartHour.Minute);
                         sTimeScheduleEx.timeCode[key].codeElement[i].endTime = (ushort)((item.StopHour.Hour * 60) + item.StopHour.Minute);
                     }
@@ -1261,9 +1258,9 @@ namespace ElriTec
                 };
 
                 sAccessGroupEx.groupID = groupId;
-                byte[] nameO = Encoding.Unicode.GetBytes("AccessGroup_" + groupId);
+                byte[] nameBytes = Encoding.Unicode.GetBytes("AccessGroup_" + groupId);
 
-                Buffer.BlockCopy(nameO, 0, sAccessGroupEx.name, 0, nameO.Length);
+                Buffer.BlockCopy(nameBytes, 0, sAccessGroupEx.name, 0, nameBytes.Length);
                 sAccessGroupEx.numOfReader = 1;
                 if (values.serialNumber != 0)
                 {
@@ -1445,8 +1442,6 @@ namespace ElriTec
                 {
                     return null;
                 }
-
-                string sDeviceID = string.Empty;
 
                 byte[] tmpTemplate = new byte[TEMPLATE_SIZE];
                 byte[] templates = new byte[TEMPLATE_SIZE * NUMBER_OF_SCANS];
