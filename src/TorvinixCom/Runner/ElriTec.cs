@@ -456,10 +456,10 @@ namespace ElriTec
                     return false;
                 }
 
-                int timeValue = (int)((DateTime.Now.Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000);
+                int timeValue = (int)((DateTime.Now.Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond);
                 if (timeZoneGMT > 12 || timeZoneGMT < -12)
                 {
-                    timeValue = (int)((DateTime.Now.Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000);
+                    timeValue = (int)((DateTime.Now.Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond);
                 }
                 else
                 {
@@ -471,7 +471,7 @@ namespace ElriTec
 
                     DateTime systemDateFixed = systemDate.AddHours(timeZoneGMT - offSetTimeZone.Hours);
 
-                    timeValue = (int)((systemDateFixed.Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000);
+                    timeValue = (int)((systemDateFixed.Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond);
                 }
                 int nResult = BSSDK.BS_SetTime(
                     handle,
@@ -548,7 +548,7 @@ namespace ElriTec
                             for (int i = 0; i < numberOfFingers; i++)
                             {
                                 checksum = 0;
-                                for (int j = i * TEMPLATE_SIZE * 2; j < (i + 1) * TEMPLATE_SIZE * NUMBER_OF_SCANS; j++)
+                                for (int j = i * TEMPLATE_SIZE * NUMBER_OF_SCANS; j < (i + 1) * TEMPLATE_SIZE * NUMBER_OF_SCANS; j++)
                                 {
                                     checksum += templates[j];
                                 }
@@ -626,7 +626,7 @@ namespace ElriTec
                             for (int i = 0; i < numberOfFingers; i++)
                             {
                                 checksum = 0;
-                                for (int j = i * TEMPLATE_SIZE * 2; j < (i + 1) * TEMPLATE_SIZE * NUMBER_OF_SCANS; j++)
+                                for (int j = i * TEMPLATE_SIZE * NUMBER_OF_SCANS; j < (i + 1) * TEMPLATE_SIZE * NUMBER_OF_SCANS; j++)
                                 {
                                     checksum += templates[j];
                                 }
@@ -867,7 +867,7 @@ namespace ElriTec
 
                         for (int i = 0; i < numberOfFingers; i++)
                         {
-                            Buffer.BlockCopy(tmpls, i * TEMPLATE_SIZE * 2, template, 0, TEMPLATE_SIZE * NUMBER_OF_SCANS);
+                            Buffer.BlockCopy(tmpls, i * TEMPLATE_SIZE * NUMBER_OF_SCANS, template, 0, TEMPLATE_SIZE * NUMBER_OF_SCANS);
                             dtTable.Rows.Add(new object[] { i, string.Empty, TEMPLATE_SIZE * NUMBER_OF_SCANS, template.Clone() });
                         }
                         Marshal.FreeHGlobal(pUserHdr);
@@ -943,7 +943,7 @@ namespace ElriTec
 
                         for (int i = 0; i < uHdr.numOfFinger; i++)
                         {
-                            Buffer.BlockCopy(templates, i * TEMPLATE_SIZE * 2, template, 0, TEMPLATE_SIZE * NUMBER_OF_SCANS);
+                            Buffer.BlockCopy(templates, i * TEMPLATE_SIZE * NUMBER_OF_SCANS, template, 0, TEMPLATE_SIZE * NUMBER_OF_SCANS);
                             fingerTable.Rows.Add(new object[] { i, string.Empty, TEMPLATE_SIZE * NUMBER_OF_SCANS, template.Clone() });
                         }
 
@@ -1047,7 +1047,7 @@ namespace ElriTec
 
                 IntPtr plogRecord = Marshal.AllocHGlobal(count * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
                 int maximumCount = 0;
-                if (values.deviceType == 0) maximumCount = 0x8000; else maximumCount = 0x2000;
+                if (values.deviceType == BSSDK.BS_DEVICE_TYPE_BIOSTATION) maximumCount = 0x8000; else maximumCount = 0x2000;
                 do
                 {
                     IntPtr logptr = new IntPtr(plogRecord.ToInt64() + logNumber * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
@@ -1187,7 +1187,7 @@ namespace ElriTec
                     sTimeScheduleEx.timeCode[i].codeElement = new BSSDK.BSTimeCodeElemEx[5];
                 }
                 sTimeScheduleEx.scheduleID = timeZoneNumber;
-                byte[] nameBytes = Encoding.Default.GetBytes("AccessTZ_" + timeZoneNumber);
+                byte[] nameBytes = Encoding.Default.GetBytes(ACCESS_TZ_NAME + "_" + timeZoneNumber);
                 Buffer.BlockCopy(nameBytes, 0, sTimeScheduleEx.name, 0, nameBytes.Length);
                 AccessUtils.DayScheduleBlock item = new AccessUtils.DayScheduleBlock();
                 int key = -1;
@@ -1258,7 +1258,7 @@ namespace ElriTec
                 };
 
                 sAccessGroupEx.groupID = groupId;
-                byte[] nameBytes = Encoding.Unicode.GetBytes("AccessGroup_" + groupId);
+                byte[] nameBytes = Encoding.Unicode.GetBytes(ACCESS_GROUP_NAME + "_" + groupId);
 
                 Buffer.BlockCopy(nameBytes, 0, sAccessGroupEx.name, 0, nameBytes.Length);
                 sAccessGroupEx.numOfReader = 1;
