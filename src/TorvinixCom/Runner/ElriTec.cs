@@ -220,9 +220,9 @@ namespace ElriTec
                         DateTime origin = new DateTime(1970, 1, 1);
                         DateTime logTime = origin.AddSeconds(log.eventTime);
 
-                        if (Convert.ToInt32(log.eventType) == 55)
+                        if (log.eventType == 55)
                         {
-                            OnLogEvent(this, new LogEventArgs(deviceID, ip, Convert.ToInt32(log.userID), Convert.ToInt32(log.eventType), logTime, log.tnaEvent));
+                            OnLogEvent(this, new LogEventArgs(deviceID, ip, Convert.ToInt32(log.userID), log.eventType, logTime, log.tnaEvent));
                         }
                     }
                     break;
@@ -233,11 +233,11 @@ namespace ElriTec
                         DateTime origin = new DateTime(1970, 1, 1);
                         DateTime logTime = origin.AddSeconds(log.eventTime);
 
-                        if (log.userID > 0 && ((Convert.ToInt32(log.eventType) == 55) || (Convert.ToInt32(log.eventType) == 109) || (Convert.ToInt32(log.eventType) == 99) || (Convert.ToInt32(log.eventType) == 39) || (Convert.ToInt32(log.eventType) == 110) || (Convert.ToInt32(log.eventType) == 98) || (Convert.ToInt32(log.eventType) == 120)))
+                        if (log.userID > 0 && ((log.eventType == 55) || (log.eventType == 109) || (log.eventType == 99) || (log.eventType == 39) || (log.eventType == 110) || (log.eventType == 98) || (log.eventType == 120)))
                         {
-                            LogMessage("Log event " + Convert.ToInt32(log.eventType) + ": ip: " + ip + ", userID: " + log.userID + ", eventType: " + log.eventType + ", eventTime: " + logTime.ToString("yyyy-MM-dd HH:mm:ss") + ", tnaEvent:" + log.tnaEvent + ", subEvent:" + log.subEvent);
+                            LogMessage("Log event " + log.eventType + ": ip: " + ip + ", userID: " + log.userID + ", eventType: " + log.eventType + ", eventTime: " + logTime.ToString("yyyy-MM-dd HH:mm:ss") + ", tnaEvent:" + log.tnaEvent + ", subEvent:" + log.subEvent);
 
-                            OnLogEvent(this, new LogEventArgs(deviceID, ip, Convert.ToInt32(log.userID), Convert.ToInt32(log.eventType), logTime, log.tnaEvent));
+                            OnLogEvent(this, new LogEventArgs(deviceID, ip, Convert.ToInt32(log.userID), log.eventType, logTime, log.tnaEvent));
                         }
                     }
                     break;
@@ -1095,7 +1095,7 @@ namespace ElriTec
                         }
                         if (log.eventTime != -1)
                         {
-                            if ((Convert.ToInt32(log.eventType) == 55) || (Convert.ToInt32(log.eventType) == 39) || (Convert.ToInt32(log.eventType) == 109) || (Convert.ToInt32(log.eventType) == 99) || (Convert.ToInt32(log.eventType) == 110) || (Convert.ToInt32(log.eventType) == 98) || Convert.ToInt32(log.eventType) == 120)
+                            if ((log.eventType == 55) || (log.eventType == 39) || (log.eventType == 109) || (log.eventType == 99) || (log.eventType == 110) || (log.eventType == 98) || log.eventType == 120)
                             {
 
                                 logInformation.Rows.Add(new object[] { log.userID.ToString(), 0, 0, 0, logTime, "-1", Convert.ToInt32(log.tnaEvent) });
