@@ -171,7 +171,7 @@ namespace ElriTec
             {
                 if (devicesConnected[ipAddress].handle == handle)
                 {
-                    devicesConnected.TryRemove(ipAddress, out DevicesValues removed);
+                    devicesConnected.TryRemove(ipAddress, out _);
                 }
             }
             return BSSDK.BS_SUCCESS;
