@@ -378,11 +378,11 @@ namespace ElriTec
                     return false;
                 }
 
-                int nFrom = 0;
+                int numOfDeletedLog = 0;
                 int nResult = BSSDK.BS_DeleteLog(
                     handle,
                     0,
-                    ref nFrom
+                    ref numOfDeletedLog
                     );
 
                 if (nResult != BSSDK.BS_SUCCESS)
@@ -412,11 +412,11 @@ namespace ElriTec
                     return false;
                 }
 
-                int nFrom = 0;
+                int numOfDeletedLog = 0;
                 int nResult = BSSDK.BS_DeleteLog(
                     handle,
                     0,
-                    ref nFrom
+                    ref numOfDeletedLog
                     );
 
                 if (nResult != BSSDK.BS_SUCCESS)
@@ -1024,7 +1024,7 @@ namespace ElriTec
             {
                 int count = 0;
                 int logNumber = 0;
-                int associatedLogCount = 0;
+                int numOfLog = 0;
                 DataTable logInformation = AccessUtils.AccessUtils.GenerateGeneralLogTable();
 
                 DevicesValues values = getHandle(ip);
@@ -1058,7 +1058,7 @@ namespace ElriTec
                             handle,
                             0,
                             0,
-                            ref associatedLogCount,
+                            ref numOfLog,
                             logptr
                             );
                     }
@@ -1068,7 +1068,7 @@ namespace ElriTec
                             handle,
                             0,
                             0,
-                            ref associatedLogCount,
+                            ref numOfLog,
                             logptr
                             );
                     }
@@ -1078,9 +1078,9 @@ namespace ElriTec
                         Marshal.FreeHGlobal(plogRecord);
                         return logInformation;
                     }
-                    logNumber += associatedLogCount;
+                    logNumber += numOfLog;
                 }
-                while (associatedLogCount == maximumCount);
+                while (numOfLog == maximumCount);
 
                 for (int i = 0; i < logNumber; i++)
                 {
